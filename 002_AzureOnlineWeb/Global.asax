@@ -1,0 +1,1 @@
+<%@ Application Inherits="Azure.Online.Web.MvcApplication" Language="C#" %>
