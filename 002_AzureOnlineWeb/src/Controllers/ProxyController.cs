@@ -37,6 +37,17 @@ namespace Azure.Online.Web.Controllers
 		}
 
 		[AcceptVerbs("GET")]
+		public ActionResult ExecuteDownload(string id)
+		{
+			var download = HttpContext.Cache.Remove(id) as DownloadRequest;
+			if (download == null)
+			{
+				return HttpNotFound();
+			}
+			return ProcessWebRequest(download.WebRequest, System.Web.HttpContext.Current, response => new ProxyDownloadActionResult(response, download.FileName));
+		}
+
+		[AcceptVerbs("GET")]
 		public ActionResult Download(string u, string d, string md, string v, string a, string n = null, bool view = false, string mimeType = null)
 		{
 			var webRequest = (HttpWebRequest)WebRequest.Create(u);

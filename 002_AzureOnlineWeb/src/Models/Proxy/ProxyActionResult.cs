@@ -45,6 +45,7 @@ namespace Azure.Online.Web.Models.Proxy
                 CopyHeader(response, "Content-Length");
 				StreamUtils.CopyStream(inStream, response.OutputStream);
 			}
+			_response.Close();
 		}
 
 		protected virtual void RegisterHeaders(HttpResponseBase response)
