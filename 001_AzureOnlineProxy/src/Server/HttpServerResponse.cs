@@ -97,7 +97,7 @@ namespace Azure.Online.Proxy.Server
             MemoryStream stream = new MemoryStream();
 
             // create a steam writer
-            StreamWriter writer = new StreamWriter(stream);
+            StreamWriter writer = new StreamWriter(stream) { NewLine = "\r\n" };
 
             // send the request line
             writer.WriteLine("{0} {1} {2}", Version, StatusCode, StatusDescription);
