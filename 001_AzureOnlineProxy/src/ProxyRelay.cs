@@ -81,15 +81,19 @@ namespace Azure.Online.Proxy
             }
             catch (WebException ex) when (ex.Status == WebExceptionStatus.NameResolutionFailure)
             {
-                // a host that does not resolve is not found
-                Answer(context.Response, 404, "Not Found", null);
+                // a host that does not resolve is not found, with an empty body
+                context.Response.StatusCode = 404;
+                context.Response.StatusDescription = "Not Found";
+                context.Response.Headers["Connection"] = "close";
+                context.Response.ContentLength = 0;
+                context.Response.OutputStream.Close();
                 return;
             }
 
             // pass the answer back, then close it
             using (webResponse)
             {
-                Answer(context.Response, (int)webResponse.StatusCode, webResponse.StatusDescription, webResponse);
+                Answer(context.Response, webResponse);
             }
         }
 
@@ -97,20 +101,12 @@ namespace Azure.Online.Proxy
         /// Writes the status, the upstream's Content-Type and x-ms- headers,
         /// and its body with its length, or chunked when it has none
         /// </summary>
-        private static void Answer(HttpServerResponse response, int statusCode, string statusDescription, HttpWebResponse webResponse)
+        private static void Answer(HttpServerResponse response, HttpWebResponse webResponse)
         {
-            // the status line
-            response.StatusCode = statusCode;
-            response.StatusDescription = statusDescription;
+            // the upstream's status line
+            response.StatusCode = (int)webResponse.StatusCode;
+            response.StatusDescription = webResponse.StatusDescription;
             response.Headers["Connection"] = "close";
-
-            // no upstream answer means an empty body
-            if (webResponse == null)
-            {
-                response.ContentLength = 0;
-                response.OutputStream.Close();
-                return;
-            }
 
             // copy the content type and each x-ms- header
             if (!string.IsNullOrEmpty(webResponse.ContentType))
