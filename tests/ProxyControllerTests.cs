@@ -97,6 +97,15 @@ namespace Azure.Online.Tests
 			Assert.Equal(HttpStatusCode.NotFound, Relay(HttpMethod.Get, "http://storage.invalid/container").StatusCode);
 		}
 
+		[Fact]
+		public void AddressesOutsideTheStorageHostsAreRefused()
+		{
+			var url = _upstream.Url.Replace("127.0.0.1", "localhost") + "container";
+			Assert.Equal(HttpStatusCode.Forbidden, Relay(HttpMethod.Get, url).StatusCode);
+			Assert.Equal(HttpStatusCode.Forbidden, _site.Client.GetAsync("/proxy/download/?u=" + Uri.EscapeDataString(url) + "&v=1&a=key").Result.StatusCode);
+			Assert.Empty(_upstream.Requests);
+		}
+
 		public void Dispose()
 		{
 			_upstream.Dispose();

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
@@ -10,10 +11,12 @@ using Xunit;
 namespace Azure.Online.Tests
 {
 	// Starts the web site with the README's start command on a free loopback port and stops it after the tests.
+	// The site runs from a copy whose Web.config also lets it relay to the tests' upstream and to an unknown host.
 	public class SiteFixture : IDisposable
 	{
 		public readonly HttpClient Client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
 		private readonly Process _process;
+		private readonly string _copy = Path.Combine(Path.GetTempPath(), "azure-online-" + Guid.NewGuid());
 
 		public SiteFixture()
 		{
@@ -23,7 +26,18 @@ namespace Azure.Online.Tests
 				port = FreePort();
 			}
 			Client.BaseAddress = new Uri("http://127.0.0.1:" + port + "/");
-			_process = Process.Start("bash", Path.Combine(RepoRoot, "002_AzureOnlineWeb", "start.sh") + " " + port);
+			foreach (var file in new[] { "002_AzureOnlineWeb", "stubs" }.SelectMany(dir => Directory.GetFiles(Path.Combine(RepoRoot, dir), "*", SearchOption.AllDirectories)))
+			{
+				var path = file.Substring(RepoRoot.Length + 1);
+				if (!path.Contains("/bin/") && !path.Contains("/obj/"))
+				{
+					Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(_copy, path)));
+					File.Copy(file, Path.Combine(_copy, path));
+				}
+			}
+			var config = Path.Combine(_copy, "002_AzureOnlineWeb", "Web.config");
+			File.WriteAllText(config, File.ReadAllText(config).Replace("\"core.windows.net\"", "\"core.windows.net,127.0.0.1,storage.invalid\""));
+			_process = Process.Start("bash", Path.Combine(_copy, "002_AzureOnlineWeb", "start.sh") + " " + port);
 			for (var deadline = DateTime.Now.AddMinutes(3); ; Thread.Sleep(1000))
 			{
 				try
@@ -80,6 +94,7 @@ namespace Azure.Online.Tests
 		{
 			Process.Start("kill", "-TERM " + _process.Id).WaitForExit();
 			_process.WaitForExit(30000);
+			Directory.Delete(_copy, true);
 		}
 	}
 

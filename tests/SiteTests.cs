@@ -44,6 +44,14 @@ namespace Azure.Online.Tests
 		}
 
 		[Fact]
+		public void WikiToHtmlKeepsEmphasisOutOfLinks()
+		{
+			var wiki = "_see_ [url:http://a.com/x_y] and [url:http://b.com]";
+			var page = _site.Client.GetStringAsync("/Utils/WikiToHtml?wiki=" + Uri.EscapeDataString(wiki)).Result;
+			Assert.Contains("<p><em>see</em> <a href='http://a.com/x_y' target='_blank'>http://a.com/x_y</a> and <a href='http://b.com' target='_blank'>http://b.com</a></p>", page);
+		}
+
+		[Fact]
 		public void WikiToHtmlWithoutTextShowsAnEmptyForm()
 		{
 			var page = _site.Client.GetStringAsync("/Utils/WikiToHtml").Result;

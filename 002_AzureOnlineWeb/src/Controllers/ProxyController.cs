@@ -3,6 +3,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Web;
+using System.Web.Configuration;
 using System.Web.Mvc;
 using Azure.Online.Web.Models.Proxy;
 using Azure.Online.Web.Routing;
@@ -50,6 +51,10 @@ namespace Azure.Online.Web.Controllers
 		[AcceptVerbs("GET")]
 		public ActionResult Download(string u, string d, string md, string v, string a, string n = null, bool view = false, string mimeType = null)
 		{
+			if (!IsStorageAddress(u))
+			{
+				return new HttpStatusCodeResult(HttpStatusCode.Forbidden);
+			}
 			var webRequest = (HttpWebRequest)WebRequest.Create(u);
 			if (!string.IsNullOrWhiteSpace(d))
 			{
@@ -78,6 +83,10 @@ namespace Azure.Online.Web.Controllers
 			var contentType = context.Request.Headers["x-azure-online-content-type"];
 			var asBase64 = context.Request.Headers["x-azure-online-accept-base64"];
 
+			if (!IsStorageAddress(url))
+			{
+				return new HttpStatusCodeResult(HttpStatusCode.Forbidden);
+			}
 			var webRequest = (HttpWebRequest)WebRequest.Create(url);
 			webRequest.Method = context.Request.HttpMethod;
 			if (!string.IsNullOrWhiteSpace(date))
@@ -140,6 +149,7 @@ namespace Azure.Online.Web.Controllers
 				{
 					var outStream = request.GetRequestStream();
 					StreamUtils.CopyStream(context.Request.InputStream, outStream);
+					outStream.Close();
 				}
 
 				var response = request.GetResponse();
@@ -161,6 +171,12 @@ namespace Azure.Online.Web.Controllers
 
 				throw;
 			}
+		}
+
+		private static bool IsStorageAddress(string url)
+		{
+			var host = new Uri(url).Host;
+			return WebConfigurationManager.AppSettings["StorageHosts"].Split(',').Any(name => host == name || host.EndsWith("." + name));
 		}
 
 		private string RegisterDownload(HttpWebRequest request, string fileName)

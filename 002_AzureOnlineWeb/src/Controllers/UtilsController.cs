@@ -98,14 +98,14 @@ namespace Azure.Online.Web.Controllers
 			var pos = 0;
 			while (pos < content.Length)
 			{
-				var start = content.IndexOf("_", pos, StringComparison.InvariantCulture);
+				var start = IndexOfEm(content, pos);
 				if (start < 0)
 				{
 					return content;
 				}
 				pos = start + 1;
 
-				var end = content.IndexOf("_", pos, StringComparison.InvariantCulture);
+				var end = IndexOfEm(content, pos);
 				if (end < 0)
 				{
 					return content;
@@ -118,6 +118,17 @@ namespace Azure.Online.Web.Controllers
 			}
 
 			return content;
+		}
+
+		private static int IndexOfEm(string content, int pos)
+		{
+			var index = content.IndexOf("_", pos, StringComparison.InvariantCulture);
+			var link = content.IndexOf("<a href='", pos, StringComparison.InvariantCulture);
+			if (index < 0 || link < 0 || link > index)
+			{
+				return index;
+			}
+			return IndexOfEm(content, content.IndexOf("</a>", link, StringComparison.InvariantCulture) + 4);
 		}
 
 		private static string ReplaceUrls(string content)
