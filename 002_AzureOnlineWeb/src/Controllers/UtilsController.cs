@@ -143,15 +143,15 @@ namespace Azure.Online.Web.Controllers
 				}
 				pos = start + 5;
 
-				var httpStart = content.IndexOf("]", pos, StringComparison.InvariantCulture);
-				if (httpStart < 0)
+				var end = content.IndexOf("]", pos, StringComparison.InvariantCulture);
+				if (end < 0)
 				{
 					return content;
 				}
-				pos = httpStart + 1;
+				pos = end + 1;
 				var before = content.Substring(0, start);
-				var after = content.Substring(httpStart + 1);
-				var url = content.Substring(start + 5, httpStart - start - 5);
+				var after = content.Substring(end + 1);
+				var url = content.Substring(start + 5, end - start - 5);
 				content = before + "<a href='" + url + "' target='_blank'>" + url + "</a>" + after;
 			}
 
