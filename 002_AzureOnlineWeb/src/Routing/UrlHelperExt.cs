@@ -7,12 +7,12 @@ namespace Azure.Online.Web.Routing
 	{
 		public static AzureOnlineUrls AzureOnline(this UrlHelper helper)
 		{
-			var req = HttpContext.Current;
-			var urls = req.Items["azureonline.urls"] as AzureOnlineUrls;
+			var context = HttpContext.Current;
+			var urls = context.Items["azureonline.urls"] as AzureOnlineUrls;
 			if (urls == null)
 			{
 				urls = new AzureOnlineUrls(helper);
-				req.Items["azureonline.urls"] = urls;
+				context.Items["azureonline.urls"] = urls;
 			}
 			return urls;
 		}
